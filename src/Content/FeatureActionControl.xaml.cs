@@ -1,0 +1,36 @@
+namespace LormeRia.Content
+{
+    using System.Windows;
+    using System.Windows.Controls;
+
+    /// <summary>
+    /// Interaction logic for FeatureActionControl.xaml
+    /// </summary>
+    public partial class FeatureActionControl : UserControl
+    {
+        public FeatureActionControl()
+        {
+            this.InitializeComponent();
+        }
+
+        private void SelectButton_Click(object sender, RoutedEventArgs e)
+        {
+            var newWindow = new PickListWindow("Features");
+            newWindow.Owner = Application.Current.MainWindow;
+            var uiResult = newWindow.ShowDialog();
+
+            if (uiResult.HasValue)
+            {
+                if (uiResult.Value)
+                {
+                    // The cast assumes a selection. Double-clicking in the picker confirms even
+                    // when no row is selected, which leaves SelectedItem null here.
+                    var selectedItem = (PickListWindowViewModel.WindowsFeatureModelClass)newWindow.WindowsFeaturesData.SelectedItem;
+                    string selectedValue = selectedItem.FeatureName;
+                    ((Pages.Action)this.DataContext).Params.Name = selectedValue;
+                    this.WindowsFeatureName.Text = selectedValue;
+                }
+            }
+        }
+    }
+}

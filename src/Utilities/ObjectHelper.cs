@@ -1,0 +1,36 @@
+namespace LormeRia.Utilities
+{
+    using System;
+    using System.Reflection;
+
+    class ObjectHelper
+    {
+        /// <summary>
+        /// Recursive field-by-field copy. Strings and value types are returned as they are. The
+        /// type needs a parameterless constructor. A field that fails to copy is logged and left at
+        /// its default.
+        /// </summary>
+        public static T DeepCopy<T>(T obj)
+        {
+            if (obj == null || obj is string || obj.GetType().IsValueType)
+            {
+                return obj;
+            }
+
+            object target = Activator.CreateInstance(obj.GetType());
+            foreach (FieldInfo field in obj.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static))
+            {
+                try
+                {
+                    field.SetValue(target, DeepCopy(field.GetValue(obj)));
+                }
+                catch (Exception e)
+                {
+                    Tracing.Instance.Logger.TraceException(e, "Failed on DeepCopy function.");
+                }
+            }
+
+            return (T)target;
+        }
+    }
+}
