@@ -8,6 +8,7 @@ using System.Windows.Navigation;
 using LormeRia.Pages;
 using LormeRia.Utilities;
 using Action = LormeRia.Pages.Action;
+using Condition = LormeRia.Pages.Condition;
 
 namespace LormeRia.Content
 {

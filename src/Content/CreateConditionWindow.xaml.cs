@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using LormeRia.Pages;
 using LormeRia.Utilities;
+using Condition = LormeRia.Pages.Condition;
 
 namespace LormeRia.Content
 {

@@ -259,7 +259,7 @@ namespace LormeRia.Content
             get
             {
                 // A new command object is returned on every read.
-                return new RelayCommand(delegate
+                return new RelayCommand(delegate ()
                 {
                     Logger.TraceVerbose("'Clear Filter' button clicked");
                     FilterString = "";
@@ -271,7 +271,7 @@ namespace LormeRia.Content
         {
             get
             {
-                return new RelayCommand(delegate
+                return new RelayCommand(delegate ()
                 {
                     Logger.TraceVerbose("'Esc' key clicked");
                     FilterString = "";

@@ -1,10 +1,11 @@
 namespace LormeRia.Pages
 {
     /// <summary>
-    /// Values start at 1, so the default value 0 of this enum matches no named status.
+    /// NONE (the default value 0) means the status has not been computed yet.
     /// </summary>
     public enum ActionStatusEnum
     {
+        NONE = 0,
         UPTODATE = 1,
         UPDATEAVAILABLE = 2,
         DOWNLOADAVAILABLE = 3,

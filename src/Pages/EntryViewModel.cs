@@ -1,7 +1,5 @@
 using System.Linq;
 using System.Xml.Serialization;
-using LormeRia.BusinessLogic;
-using LormeRia.Interop.AccessControl;
 using LormeRia.Utilities;
 
 namespace LormeRia.Pages

@@ -2,14 +2,11 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
 using System.Windows;
-using LormeRia.BusinessLogic;
 using System.Windows.Data;
 using System.ComponentModel;
 using System.Collections.Specialized;
 using LormeRia.Content;
 using LormeRia.Utilities;
-using LormeRia.CommandLine;
-using LormeRia.Interop.AccessControl;
 using LormeRia.Pages;
 
 namespace LormeRia.Pages

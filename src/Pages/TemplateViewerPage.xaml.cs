@@ -6,12 +6,8 @@ using System.Windows.Markup;
 using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Interop;
-using LormeRia.BusinessLogic;
-using LormeRia.DataExport;
-using LormeRia.Interop.AccessControl;
 using System.Security.Principal;
 using System.Windows.Threading;
-using LormeRia.CommandLine;
 
 namespace LormeRia.Pages
 {

@@ -3,14 +3,14 @@ namespace LormeRia.Utilities
     using System;
     using System.Reflection;
 
-    class ObjectHelper
+    static class ObjectHelper
     {
         /// <summary>
         /// Recursive field-by-field copy. Strings and value types are returned as they are. The
         /// type needs a parameterless constructor. A field that fails to copy is logged and left at
         /// its default.
         /// </summary>
-        public static T DeepCopy<T>(T obj)
+        public static T DeepCopy<T>(this T obj)
         {
             if (obj == null || obj is string || obj.GetType().IsValueType)
             {

@@ -1,0 +1,22 @@
+namespace LormeRia.Resources
+{
+    using LormeRia.AppConfiguration;
+
+    /// <summary>
+    /// Texts shown by the windows; the links come from the appSettings HelpLink and FeedbackLink.
+    /// </summary>
+    public static class Message
+    {
+        public const string WindowCaption = "LormeRia";
+
+        public static string HelpLink
+        {
+            get { return AppConfig.GetAppSetting("HelpLink", ""); }
+        }
+
+        public static string FeedbackLink
+        {
+            get { return AppConfig.GetAppSetting("FeedbackLink", ""); }
+        }
+    }
+}
