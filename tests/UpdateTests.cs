@@ -37,7 +37,7 @@ namespace LormeRia.Tests
         }
 
         [Fact]
-        public void GetUpdateDataReadsTheUpdateUrlAndFailsWhenItDoesNotAnswer()
+        public async Task GetUpdateDataReadsTheUpdateUrlAndFailsWhenItDoesNotAnswer()
         {
             // The tests' App.config points UpdateUrl at this listener.
             var listener = new HttpListener();
@@ -51,7 +51,7 @@ namespace LormeRia.Tests
             });
 
             VersionHelper.UpdateData update = VersionHelper.GetUpdateData();
-            serve.Wait();
+            await serve;
             listener.Stop();
 
             Assert.Equal(new Version(1, 1, 0), update.LatestVersion);

@@ -20,6 +20,8 @@ namespace LormeRia.Pages
         {
             InitializeComponent();
             Tabs.SelectedIndex = (int)CurrentTabName;
+            // Attached after the first selection, so only the user's choice is recorded.
+            Tabs.SelectionChanged += Tabs_SelectionChanged;
         }
 
         private void Tabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
