@@ -29,6 +29,22 @@ namespace LormeRia.Tests
         }
 
         [Fact]
+        public void OnlyAnUpdatedTemplateLowersTheCountOfTemplatesToUpdate()
+        {
+            var update = new MarketplaceTemplateViewModel { Id = "OBROTRO-BASIC-CLEANUP", Version = "1.1" };
+            var download = new MarketplaceTemplateViewModel { Id = "OBROTRO-NETWORK-TUNING", Version = "1.0" };
+            Assert.Equal(ActionStatusEnum.UPDATEAVAILABLE, update.ActionStatus);
+            Assert.Equal(ActionStatusEnum.DOWNLOADAVAILABLE, download.ActionStatus);
+            MarketplaceXMLViewerPageViewModel.Instance.TemplateNumNeedUpdate = 1;
+
+            download.ActionStatus = ActionStatusEnum.UPTODATE;
+            Assert.Equal(1, MarketplaceXMLViewerPageViewModel.Instance.TemplateNumNeedUpdate);
+
+            update.ActionStatus = ActionStatusEnum.UPTODATE;
+            Assert.Equal(0, MarketplaceXMLViewerPageViewModel.Instance.TemplateNumNeedUpdate);
+        }
+
+        [Fact]
         public void MarketplaceSchemaAcceptsTheStandInAndRejectsABrokenFile()
         {
             string file = Path.Combine(TestData.Stubs, "www", "marketplace.xml");

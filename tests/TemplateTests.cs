@@ -87,6 +87,11 @@ namespace LormeRia.Tests
             Assert.Single(recent.GetFiles(), file);
             Assert.Equal(file, recent.GetTemplateFilePath("recent sample"));
 
+            // A file that fails to load is removed by its full path.
+            recent.RemoveTemplate(file);
+            Assert.DoesNotContain(file, recent.GetFiles());
+            recent.AddTemplate(file);
+
             File.Delete(file);
             Assert.Throws<FileNotFoundException>(() => recent.GetTemplateFilePath("Recent Sample"));
             Assert.DoesNotContain(file, recent.GetFiles());

@@ -94,7 +94,9 @@ namespace LormeRia.Models
 
         public void RemoveTemplate(string displayName)
         {
-            var itemToRemove = _recentTemplatesMetaData.FirstOrDefault(x => string.Compare(x.DisplayName, displayName, true) == 0);
+            // The viewer and the builder pass the file's full path after a failed load.
+            var itemToRemove = _recentTemplatesMetaData.FirstOrDefault(x => string.Compare(x.DisplayName, displayName, true) == 0
+                || string.Compare(x.TemplateFilePath, displayName, true) == 0);
             // Settings are rewritten only when something was actually removed.
             if (_recentTemplatesMetaData.Remove(itemToRemove))
             {

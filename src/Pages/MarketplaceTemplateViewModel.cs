@@ -266,8 +266,10 @@ namespace LormeRia.Pages
 
             set
             {
+                // Only a template that needed an update lowers the count of templates to update.
+                bool neededUpdate = this._actionStatus == ActionStatusEnum.UPDATEAVAILABLE;
                 this._actionStatus = value;
-                if (value == ActionStatusEnum.UPTODATE)
+                if (value == ActionStatusEnum.UPTODATE && neededUpdate)
                 {
                     MarketplaceXMLViewerPageViewModel.Instance.TemplateNumNeedUpdate = MarketplaceXMLViewerPageViewModel.Instance.TemplateNumNeedUpdate - 1;
                 }
