@@ -182,9 +182,17 @@ namespace LormeRia.Content
                             ViewModelLocator locator = new ViewModelLocator();
                             string xmlFile = LocalTemplates.Instance.GetTemplateFilePath(displayName);
                             locator.Main.TemplateBuilderXmlFile = xmlFile;
-                            Messenger.Instance.Send("MainPageSourceChanged", "Pages/TemplateBuilderPage.xaml");
 
-                            Logger.TraceVerbose($"Navigating to 'Pages//TemplateBuilderPage.xaml'");
+                            // A failed load has cleared AppConfig.TplFile and already sent the main page.
+                            if (!string.IsNullOrEmpty(AppConfig.TplFile))
+                            {
+                                Messenger.Instance.Send("MainPageSourceChanged", "Pages/TemplateBuilderPage.xaml");
+                                Logger.TraceVerbose($"Navigating to 'Pages//TemplateBuilderPage.xaml'");
+                            }
+                            else
+                            {
+                                Logger.TraceError("AppConfig.TplFile is undefined");
+                            }
                         }
                     }
                     catch (Exception ex)
@@ -216,9 +224,16 @@ namespace LormeRia.Content
                             Logger.TraceVerbose("Selected template file '{0}'", string.IsNullOrEmpty(open.FileName) ? "#UNDEFINED#" : open.FileName);
                             ViewModelLocator locatorBuilder = new ViewModelLocator();
                             locatorBuilder.Main.TemplateBuilderXmlFile = open.FileName;
-                            Messenger.Instance.Send("MainPageSourceChanged", "Pages/TemplateBuilderPage.xaml");
 
-                            Logger.TraceVerbose($"Navigating to 'Pages/TemplateBuilderPage.xaml'");
+                            if (!string.IsNullOrEmpty(AppConfig.TplFile))
+                            {
+                                Messenger.Instance.Send("MainPageSourceChanged", "Pages/TemplateBuilderPage.xaml");
+                                Logger.TraceVerbose($"Navigating to 'Pages/TemplateBuilderPage.xaml'");
+                            }
+                            else
+                            {
+                                Logger.TraceError("AppConfig.TplFile is undefined");
+                            }
                         }
                         catch (Exception ex)
                         {
