@@ -49,6 +49,10 @@ namespace LormeRia.Tests
             Assert.True(dialog.IsEdit);
             Assert.True(dialog.IsMetadataValid);
             Assert.Throws<ArgumentException>(() => dialog.Id = "OBROTRO-BASIC-CLEANUP");
+
+            metadata.TemplateId = " " + local.Id + " ";
+            metadata.DisplayName = local.DisplayName + " ";
+            Assert.True(new CreateTemplateMetadataWindowViewModel(metadata).IsMetadataValid);
         }
 
         [Fact]

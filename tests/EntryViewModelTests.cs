@@ -29,6 +29,9 @@ namespace LormeRia.Tests
             Assert.Equal(1, Constants.TplModifications);
             Assert.True(entry.DefaultChanged);
 
+            entry.Execute = "2";
+            Assert.Equal(1, Constants.TplModifications);
+
             entry.Execute = "0";
             Assert.Equal(0, Constants.TplModifications);
             Assert.False(entry.DefaultChanged);
@@ -80,6 +83,24 @@ namespace LormeRia.Tests
             Assert.Equal("Registry", clone.Action.Plugin);
             Assert.Equal("1", entry.Action.Params.Value);
             Assert.Equal("$true", entry.EntryCondition.ConditionCode);
+        }
+
+        private class WithStatic
+        {
+            public static Condition Shared = new Condition();
+
+            public string Name;
+        }
+
+        [Fact]
+        public void DeepCopyLeavesStaticFieldsShared()
+        {
+            Condition shared = WithStatic.Shared;
+
+            WithStatic clone = new WithStatic { Name = "Entry" }.DeepCopy();
+
+            Assert.Equal("Entry", clone.Name);
+            Assert.Same(shared, WithStatic.Shared);
         }
 
         [Fact]

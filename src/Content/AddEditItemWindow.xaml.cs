@@ -175,11 +175,6 @@ namespace LormeRia.Content
                     // Must run before ItemName is set, since that setter checks _entryNames.
                     // Otherwise keeping the unchanged name would be reported as a duplicate.
                     _entryNames.Remove(entry.Name.ToLower().Trim());
-                    // Goes through the validating setters so the flags match the loaded values. An
-                    // ArgumentException for a bad name lands in the catch below and leaves the
-                    // flag invalid.
-                    ItemName = entry.Name;
-                    ItemDescription = entry.Description;
 
                     if (entry.EntryCondition != null)
                     {
@@ -193,6 +188,13 @@ namespace LormeRia.Content
                     {
                         Entry.EntryCondition = null;
                     }
+
+                    // Goes through the validating setters so the flags match the loaded values. An
+                    // ArgumentException for a bad name lands in the catch below and leaves the
+                    // flag invalid; the setter stores the name first, and the condition and
+                    // description are already copied.
+                    ItemDescription = entry.Description;
+                    ItemName = entry.Name;
                 }
                 catch (Exception error)
                 {

@@ -137,14 +137,14 @@ namespace LormeRia.Content
 
         public CreateTemplateMetadataWindowViewModel(TemplateMetadata metaData)
         {
-            // Unlike the display names, the template's own ID is removed here without trimming, so
-            // an ID stored with surrounding spaces stays in the list and reads as already in use.
+            // The template's own ID and display name are removed lower-cased and trimmed, as the
+            // lists hold them, so an edit may keep them.
             this._templateIds = new List<string>(LormeRia.Models.LocalTemplates.Instance.GetMetaDataList(false).Select(x => x.Id.ToLower().Trim()));
             this._templateDisplayNames = new List<string>(LormeRia.Models.LocalTemplates.Instance.GetMetaDataList(false).Select(x => x.DisplayName.ToLower().Trim()));
             if (metaData != null)
             {
-                this._templateIds.Remove(metaData.TemplateId.ToLower());
-                this._templateDisplayNames.Remove(metaData.DisplayName.ToLower());
+                this._templateIds.Remove(metaData.TemplateId.ToLower().Trim());
+                this._templateDisplayNames.Remove(metaData.DisplayName.ToLower().Trim());
 
                 this.Version = metaData.Version;
                 this.Id = metaData.TemplateId;

@@ -23,8 +23,7 @@ namespace LormeRia.Content
             {
                 if (uiResult.Value)
                 {
-                    // The cast assumes a selection. Double-clicking in the picker confirms even
-                    // when no row is selected, which leaves SelectedItem null here.
+                    // The picker confirms only with a row selected.
                     var selectedItem = (PickListWindowViewModel.WindowsFeatureModelClass)newWindow.WindowsFeaturesData.SelectedItem;
                     string selectedValue = selectedItem.FeatureName;
                     ((Pages.Action)this.DataContext).Params.Name = selectedValue;

@@ -58,10 +58,15 @@ namespace LormeRia.Content
         }
 
         /// <summary>
-        /// Double-click always confirms, without the null check the Pick button applies.
+        /// Double-click confirms the selected row; with no row selected it does nothing.
         /// </summary>
         private void GridData_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            if (((DataGrid)sender).SelectedItem == null)
+            {
+                return;
+            }
+
             this.DialogResult = true;
 
             this.Close();

@@ -27,9 +27,9 @@ namespace LormeRia.Content
 
         /// <summary>
         /// Unfiltered copy of the loaded list; every filter runs against it so that narrowing and
-        /// widening the filter both work.
+        /// widening the filter both work. It is empty until loading completes.
         /// </summary>
-        private ObservableCollection<object> BakModelList;
+        private ObservableCollection<object> BakModelList = new ObservableCollection<object>();
 
         private ObservableCollection<object> _modelList = new ObservableCollection<object>();
 
@@ -196,8 +196,6 @@ namespace LormeRia.Content
                             {
                                 if (type == "UWP")
                                 {
-                                    // If the filter is set before loading completes, the backup is
-                                    // still null and this query throws.
                                     ModelList = new ObservableCollection<object>(from x in BakModelList
                                                                                   where (x as UWPModelClass).DisplayName.ToLower().Contains(value.ToLower())
                                                                                   select x);

@@ -22,8 +22,8 @@ namespace LormeRia.Content
             pickListWindow.Owner = Application.Current.MainWindow;
             bool? result = pickListWindow.ShowDialog();
 
-            // Only a confirmed dialog applies a selection. The selected row is cast without a
-            // check, so confirming with nothing selected throws.
+            // Only a confirmed dialog applies a selection; the picker confirms only with a row
+            // selected.
             if (result != null && result == true)
             {
                 PickListWindowViewModel.SchTaskModelClass selectedItem = (PickListWindowViewModel.SchTaskModelClass)pickListWindow.SchTasksData.SelectedItem;

@@ -21,8 +21,7 @@ namespace LormeRia.Content
             pickListWindow.Owner = Application.Current.MainWindow;
             bool? result = pickListWindow.ShowDialog();
 
-            // The selected item is cast without a null check, so confirming with no row selected
-            // throws.
+            // The picker confirms only with a row selected.
             if (result != null && result == true)
             {
                 String selectedServiceName = ((PickListWindowViewModel.ServiceModelClass) pickListWindow.ServicesData.SelectedItem).Name;

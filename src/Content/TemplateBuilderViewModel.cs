@@ -198,6 +198,7 @@ namespace LormeRia.Content
                     catch (Exception ex)
                     {
                         Logger.TraceException(ex);
+                        StaticMethods.ShowMessageBox(ex.Message, StaticMethods.MessageTypeEnum.ERROR);
                     }
                 });
             }

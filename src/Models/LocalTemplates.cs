@@ -170,10 +170,9 @@ namespace LormeRia.Models
                 throw new ArgumentNullException("displayName");
             }
 
-            // Name match ignores case. If no template has this name, FirstOrDefault yields null
-            // and reading TemplateFilePath throws NullReferenceException rather than
-            // FileNotFoundException.
-            string templateFilePath = _localTemplatesMetaData.Values.FirstOrDefault(x => string.Compare(x.DisplayName, displayName, true) == 0).TemplateFilePath;
+            // Name match ignores case. If no template has this name, the path is null and
+            // FileNotFoundException is thrown.
+            string templateFilePath = _localTemplatesMetaData.Values.FirstOrDefault(x => string.Compare(x.DisplayName, displayName, true) == 0)?.TemplateFilePath;
             if (File.Exists(templateFilePath))
             {
                 return templateFilePath;

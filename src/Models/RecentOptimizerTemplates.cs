@@ -79,9 +79,8 @@ namespace LormeRia.Models
                 throw new ArgumentNullException("displayName");
             }
 
-            // An unknown name makes FirstOrDefault return null and throws NullReferenceException
-            // here.
-            string templateFilePath = _recentTemplatesMetaData.FirstOrDefault(x => string.Compare(x.DisplayName, displayName, true) == 0).TemplateFilePath;
+            // An unknown name gives a null path, which ends in FileNotFoundException below.
+            string templateFilePath = _recentTemplatesMetaData.FirstOrDefault(x => string.Compare(x.DisplayName, displayName, true) == 0)?.TemplateFilePath;
             if (File.Exists(templateFilePath))
             {
                 return templateFilePath;

@@ -120,7 +120,7 @@ namespace LormeRia.Pages
                     PSInvoker.Instance.TestScriptAsync(AnalyzeParams.Value, InvocationComplete);
                     break;
                 default:
-                    Result = "Can not find the selected tab";
+                    InvocationComplete("Can not find the selected tab");
                     break;
             }
         }

@@ -126,17 +126,18 @@ namespace LormeRia.Pages
                 // not counted as a modification.
                 if (_execute != null && _execute != value)
                 {
+                    bool wasOriginal = _execute == OriginalExecute;
                     _execute = value;
                     
                     // Update count of modifications:
-                    if (value != OriginalExecute)
+                    if (wasOriginal)
                     {
                         // The shared counter goes up when moving away from the original and down
-                        // when moving back to it. Repeated edits that stay away from the original
-                        // each add one again, so the count is of edits, not of entries.
+                        // when moving back to it. Edits that stay away from the original leave it
+                        // as it is, so the count is of changed entries.
                         Constants.TplModifications++;
                     }
-                    else
+                    else if (value == OriginalExecute)
                     {
                         Constants.TplModifications--;
                     }

@@ -197,9 +197,7 @@ namespace LormeRia.Pages
                 }
                 else
                 {
-                    // Sets the field directly, so no change notification is raised for the
-                    // percentage when the group is empty.
-                    _selectedEntriesPercent = 0;
+                    SelectedEntriesPercent = 0;
                 }
                 RaisePropertyChanged("SelectedEntries");
             }

@@ -84,7 +84,8 @@ namespace LormeRia.Pages
 
         private bool isUserVisible(FrameworkElement element, FrameworkElement container)
         {
-            if (!element.IsVisible)
+            // A virtualized entry has no container and is not shown.
+            if (element == null || !element.IsVisible)
                 return false;
 
             Rect bounds = element.TransformToAncestor(container).TransformBounds(new Rect(0.0, 0.0, element.ActualWidth, element.ActualHeight));

@@ -43,8 +43,7 @@ namespace LormeRia.Pages
                 {
                     RecentOptimizerTemplates.Instance.Reload();
                 }
-                // The flag is cleared before the reload because the setter only ever sets it to
-                // true, never back to false.
+                // The flag is cleared before the reload; the setter clears it too.
                 IsObrotroTemplate = false;
                 if (parameter != null)
                 {
@@ -64,7 +63,7 @@ namespace LormeRia.Pages
             });
 
             // Display names are lowercased and trimmed once here, and a loaded template is matched
-            // against this list by its lowercased display name. The author check is a
+            // against this list by its lowercased, trimmed display name. The author check is a
             // case-insensitive substring match on "obrotro".
             obrotroTemplateDisplayNames =
                 new List<string>(LocalTemplates.Instance
@@ -291,11 +290,12 @@ namespace LormeRia.Pages
             set
             {
                 _templateXmlFile = value;
-                // The counters and the shared modification count are reset before any load
-                // attempt, so a failed load does not leave the numbers from the previous template.
+                // The counters, the shared modification count and the Obrotro flag are reset
+                // before any load attempt, so nothing is left from the previous template.
                 _totalGroups = 0;
                 _totalEntries = 0;
                 Constants.TplModifications = 0;
+                IsObrotroTemplate = false;
                 // A null or empty path means a new blank template: nothing is loaded, and saving
                 // then goes through the Save As dialog.
                 if (string.IsNullOrEmpty(_templateXmlFile))
@@ -314,9 +314,8 @@ namespace LormeRia.Pages
                     using (XmlReader reader = XmlReader.Create(_templateXmlFile, mTemplateReaderSettings))
                     {
                         XmlTemplate = (XmlTemplateViewModel)serializer.Deserialize(reader);
-                        // DisplayName is only lowercased here, not trimmed, while the list entries
-                        // are trimmed, so a name with surrounding spaces does not match.
-                        if (obrotroTemplateDisplayNames.Contains(XmlTemplate.Metadata.DisplayName.ToLower()))
+                        // DisplayName is lowercased and trimmed here, as the list entries are.
+                        if (obrotroTemplateDisplayNames.Contains(XmlTemplate.Metadata.DisplayName.ToLower().Trim()))
                         {
                             IsObrotroTemplate = true;
                         }
@@ -999,9 +998,9 @@ namespace LormeRia.Pages
                     // Get the index of the suffix for the cloned entry
                     int index = 0;
                     // The next suffix is one more than the largest numeric suffix among entries
-                    // starting with prefix + "_". For example, Foo_1 and Foo_3 give Foo_4. A
-                    // non-numeric suffix such as "Foo_bar" makes int.Parse throw.
-                    var similarEntries = this.SelectedGroup.Entry.Where(e => e.Name.StartsWith(prefix + "_"));
+                    // named prefix + "_<digits>". For example, Foo_1 and Foo_3 give Foo_4, and
+                    // "Foo_bar" is not counted.
+                    var similarEntries = this.SelectedGroup.Entry.Where(e => Regex.IsMatch(e.Name, "^" + Regex.Escape(prefix) + @"_\d+$"));
 
                     if (similarEntries.Count() > 0)
                     {

@@ -262,11 +262,8 @@ namespace LormeRia.Pages
                 TotalEntriesSelected = value.Groups.SelectMany(g => g.Entry.Where(e => e.Execute.Equals("1"))).Count();
                 GroupsCount = (value.Groups.Any()) ? value.Groups.Count() : 0;
                 TotalEntriesCount = value.Groups.SelectMany(g => g.Entry).Count();
-                if (value.Metadata != null)
-                {
-                    XmlFileName = value.Metadata.DisplayName;
-                    XmlFileDescription = value.Metadata.Description;
-                }
+                XmlFileName = value.Metadata?.DisplayName;
+                XmlFileDescription = value.Metadata?.Description;
                 // Falls back to the file name when metadata is missing or its name or description
                 // is empty.
                 XmlFileName = (String.IsNullOrEmpty(XmlFileName)) ? Path.GetFileName(XMLFile) : XmlFileName;
@@ -463,8 +460,12 @@ namespace LormeRia.Pages
                                 Logger.TraceVerbose("Saving template as '{0}'", dialog.FileName);
 
                                 // Appends the current UTC tick count so each saved copy gets a
-                                // distinct TemplateId. Saving twice appends twice.
-                                XmlTemplate.Metadata.TemplateId += "_" + DateTime.UtcNow.Ticks;
+                                // distinct TemplateId. Saving twice appends twice. A template
+                                // without metadata has no TemplateId and is saved as it is.
+                                if (XmlTemplate.Metadata != null)
+                                {
+                                    XmlTemplate.Metadata.TemplateId += "_" + DateTime.UtcNow.Ticks;
+                                }
                                 serializer.Serialize(sw, XmlTemplate);
                             }
 

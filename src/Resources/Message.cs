@@ -3,7 +3,8 @@ namespace LormeRia.Resources
     using LormeRia.AppConfiguration;
 
     /// <summary>
-    /// Texts shown by the windows; the links come from the appSettings HelpLink and FeedbackLink.
+    /// Texts shown by the windows; the links come from the appSettings HelpLink, FeedbackLink and
+    /// CheckNewVersionLink.
     /// </summary>
     public static class Message
     {
@@ -17,6 +18,11 @@ namespace LormeRia.Resources
         public static string FeedbackLink
         {
             get { return AppConfig.GetAppSetting("FeedbackLink", ""); }
+        }
+
+        public static string CheckNewVersionLink
+        {
+            get { return AppConfig.GetAppSetting("CheckNewVersionLink", ""); }
         }
     }
 }

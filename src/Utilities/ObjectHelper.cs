@@ -6,9 +6,9 @@ namespace LormeRia.Utilities
     static class ObjectHelper
     {
         /// <summary>
-        /// Recursive field-by-field copy. Strings and value types are returned as they are. The
-        /// type needs a parameterless constructor. A field that fails to copy is logged and left at
-        /// its default.
+        /// Recursive copy of the instance fields. Strings and value types are returned as they
+        /// are; static fields stay shared. The type needs a parameterless constructor. A field
+        /// that fails to copy is logged and left at its default.
         /// </summary>
         public static T DeepCopy<T>(this T obj)
         {
@@ -18,7 +18,7 @@ namespace LormeRia.Utilities
             }
 
             object target = Activator.CreateInstance(obj.GetType());
-            foreach (FieldInfo field in obj.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static))
+            foreach (FieldInfo field in obj.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
             {
                 try
                 {

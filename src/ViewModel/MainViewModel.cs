@@ -95,8 +95,11 @@ namespace LormeRia.ViewModel
                 return new RelayCommand(() =>
                 {
                         // The current page is saved so BackCommand can return to it. Pressing
-                        // Settings while already on Settings saves the settings page itself.
-                        CurrentPage = Source.OriginalString;
+                        // Settings while already on Settings keeps the page saved before.
+                        if (Source.OriginalString != "Pages/SettingsPage.xaml")
+                        {
+                            CurrentPage = Source.OriginalString;
+                        }
                         Messenger.Instance.Send("MainPageSourceChanged", "Pages/SettingsPage.xaml");
                         Logger.TraceVerbose("Navigating to 'Pages/SettingsPage.xaml'");
                 });

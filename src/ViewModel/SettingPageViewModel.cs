@@ -165,6 +165,13 @@ using LormeRia.AppConfiguration;
             get { return _proxyPort; }
             set
             {
+                // A port that is not a number from 0 to 65535 is rejected before it is stored, so
+                // neither the proxy nor the saved settings take it.
+                int port;
+                if (!string.IsNullOrEmpty(value) && (!int.TryParse(value, out port) || port < IPEndPoint.MinPort || port > IPEndPoint.MaxPort))
+                {
+                    throw new ArgumentException("'Port' must be a number from 0 to 65535");
+                }
                 _proxyPort = value;
                 AppConfig.ProxyPort = _proxyPort;
                 // Same rules as ProxyAddress, seen from the port side.
@@ -308,7 +315,7 @@ using LormeRia.AppConfiguration;
 
         public string CheckNewVersionLink
         {
-            get { return Message.HelpLink; }
+            get { return Message.CheckNewVersionLink; }
         }
         #endregion
     }
