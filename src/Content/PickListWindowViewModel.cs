@@ -44,30 +44,30 @@ namespace LormeRia.Content
             {
                 case "Services":
                     Type = "Services";
-                    PSInvoker.Instance.RunPScommandAsync(PickListWindowViewModel.getServicesCommand, new Action<Collection<PSObject>>(getListDataComplete));
+                    PSInvoker.Instance.RunPScommandAsync(getServicesCommand, getListDataComplete);
                     break;
                 case "SchTasks":
                     {
                         Type = "SchTasks";
                         // The task list comes from a module script under the engine directory; if
                         // that file is missing no query runs and loading never completes.
-                        string text = Path.Combine(AppConfig.EngineDir, "Modules\\GalretiaOEP_SchTasks\\CTXOEP_SchTasks.psm1");
-                        string newValue = "";
-                        if (File.Exists(text))
+                        string modulePath = Path.Combine(AppConfig.EngineDir, "Modules\\GalretiaOEP_SchTasks\\CTXOEP_SchTasks.psm1");
+                        string command = "";
+                        if (File.Exists(modulePath))
                         {
-                            newValue = "Import-Module -Name '" + text + "'; ";
-                            newValue += "Get-CTXOESchTasksTasks";
-                            PSInvoker.Instance.RunPScommandAsync(newValue, new Action<Collection<PSObject>>(getListDataComplete));
+                            command = "Import-Module -Name '" + modulePath + "'; ";
+                            command += "Get-CTXOESchTasksTasks";
+                            PSInvoker.Instance.RunPScommandAsync(command, getListDataComplete);
                         }
                         break;
                     }
                 case "Features":
                     Type = "Features";
-                    PSInvoker.Instance.RunPScommandAsync(PickListWindowViewModel.getWindowsFeaturesCommand, new Action<Collection<PSObject>>(getListDataComplete));
+                    PSInvoker.Instance.RunPScommandAsync(getWindowsFeaturesCommand, getListDataComplete);
                     break;
                 case "UWP":
                     Type = "UWP";
-                    PSInvoker.Instance.RunPScommandAsync(PickListWindowViewModel.getUWPCommand, new Action<Collection<PSObject>>(getListDataComplete));
+                    PSInvoker.Instance.RunPScommandAsync(getUWPCommand, getListDataComplete);
                     break;
             }
         }
@@ -79,16 +79,15 @@ namespace LormeRia.Content
         private void getListDataComplete(Collection<PSObject> results)
         {
             List<object> list = new List<object>();
-            string type;
-            if ((type = Type) != null)
+            if (Type != null)
             {
-                if (!(type == "Services"))
+                if (Type != "Services")
                 {
-                    if (!(type == "SchTasks"))
+                    if (Type != "SchTasks")
                     {
-                        if (!(type == "Features"))
+                        if (Type != "Features")
                         {
-                            if (type == "UWP")
+                            if (Type == "UWP")
                             {
                                 // The version is joined from four parts, for example 10, 0, 19041
                                 // and 1 giving "10.0.19041.1".
@@ -105,44 +104,44 @@ namespace LormeRia.Content
                         }
                         else
                         {
-                            foreach (PSObject item2 in results)
+                            foreach (PSObject item in results)
                             {
                                 list.Add(new WindowsFeatureModelClass
                                 {
-                                    FeatureName = item2.Members["FeatureName"].Value.ToString(),
-                                    State = item2.Members["State"].Value.ToString()
+                                    FeatureName = item.Members["FeatureName"].Value.ToString(),
+                                    State = item.Members["State"].Value.ToString()
                                 });
                             }
                         }
                     }
                     else
                     {
-                        foreach (PSObject item3 in results)
+                        foreach (PSObject item in results)
                         {
                             // The path is cut after its last backslash, so
                             // "\Microsoft\Windows\Defrag\ScheduledDefrag" becomes
                             // "\Microsoft\Windows\Defrag\"; a path with no backslash is kept
                             // whole.
-                            string text = item3.Members["Path"].Value.ToString();
+                            string path = item.Members["Path"].Value.ToString();
                             list.Add(new SchTaskModelClass
                             {
-                                Name = item3.Members["Name"].Value.ToString(),
-                                Path = ((!text.Contains("\\")) ? text : text.Substring(0, text.LastIndexOf("\\") + 1)),
-                                State = (int)item3.Members["State"].Value,
-                                Enabled = item3.Members["Enabled"].Value.ToString()
+                                Name = item.Members["Name"].Value.ToString(),
+                                Path = ((!path.Contains("\\")) ? path : path.Substring(0, path.LastIndexOf("\\") + 1)),
+                                State = (int)item.Members["State"].Value,
+                                Enabled = item.Members["Enabled"].Value.ToString()
                             });
                         }
                     }
                 }
                 else
                 {
-                    foreach (PSObject item4 in results)
+                    foreach (PSObject item in results)
                     {
                         list.Add(new ServiceModelClass
                         {
-                            Name = item4.Members["ServiceName"].Value.ToString(),
-                            Status = item4.Members["Status"].Value.ToString(),
-                            DisplayName = item4.Members["DisplayName"].Value.ToString()
+                            Name = item.Members["ServiceName"].Value.ToString(),
+                            Status = item.Members["Status"].Value.ToString(),
+                            DisplayName = item.Members["DisplayName"].Value.ToString()
                         });
                     }
                 }
@@ -185,16 +184,15 @@ namespace LormeRia.Content
             {
                 _filterString = value;
                 RaisePropertyChanged("FilterString");
-                string type;
-                if ((type = Type) != null)
+                if (Type != null)
                 {
-                    if (!(type == "Services"))
+                    if (Type != "Services")
                     {
-                        if (!(type == "SchTasks"))
+                        if (Type != "SchTasks")
                         {
-                            if (!(type == "Features"))
+                            if (Type != "Features")
                             {
-                                if (type == "UWP")
+                                if (Type == "UWP")
                                 {
                                     ModelList = new ObservableCollection<object>(from x in BakModelList
                                                                                   where (x as UWPModelClass).DisplayName.ToLower().Contains(value.ToLower())
