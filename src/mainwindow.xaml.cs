@@ -91,28 +91,28 @@ namespace LormeRia
 		    Button minimizeButton = this.GetTemplateChild("minimizeButton") as Button;
 		    if (minimizeButton != null)
 		    {
-		        minimizeButton.Click += new RoutedEventHandler(this.MinimizeClick);
+		        minimizeButton.Click += this.MinimizeClick;
 		    }
 
 		    Button restoreButton = this.GetTemplateChild("restoreButton") as Button;
 		    if (restoreButton != null)
 		    {
-		        restoreButton.Click += new RoutedEventHandler(this.RestoreClick);
+		        restoreButton.Click += this.RestoreClick;
 		    }
 
 		    Button closeButton = this.GetTemplateChild("closeButton") as Button;
 		    if (closeButton != null)
 		    {
-		        closeButton.Click += new RoutedEventHandler(this.CloseClick);
+		        closeButton.Click += this.CloseClick;
 		    }
 
 		    Label moveLabel = this.GetTemplateChild("moveLabel") as Label;
 		    if (moveLabel != null)
 		    {
-		        moveLabel.PreviewMouseDown += new MouseButtonEventHandler(this.moveRectangle_PreviewMouseDown);
+		        moveLabel.PreviewMouseDown += this.moveLabel_PreviewMouseDown;
 		        // Double-clicking the title label toggles maximize and restore, like the restore
 		        // button.
-		        moveLabel.PreviewMouseDoubleClick += new MouseButtonEventHandler(this.RestoreClick);
+		        moveLabel.PreviewMouseDoubleClick += this.RestoreClick;
 		    }
 
 			base.OnApplyTemplate();
@@ -123,7 +123,7 @@ namespace LormeRia
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-		private void moveRectangle_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+		private void moveLabel_PreviewMouseDown(object sender, MouseButtonEventArgs e)
 		{
             // PreviewMouseDown fires for any button, but DragMove throws unless the left button is
             // down.

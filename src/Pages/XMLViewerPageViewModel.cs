@@ -716,7 +716,7 @@ namespace LormeRia.Pages
 
             try
             {
-                string engineFile = Path.Combine(AppConfig.EngineDir, "CtxOptimizerEngine.ps1");
+                string engineFile = Path.Combine(AppConfig.EngineDir, AppConfig.EngineFile);
 
                 if (!File.Exists(engineFile))
                 {
@@ -967,7 +967,7 @@ namespace LormeRia.Pages
                             grp.ModifiedEntries = grp.Entry.Count(e => !e.Execute.Equals(e.OriginalExecute));
                             // A group counts as changed when any entry differs from the value it
                             // had at load.
-                            grp.DefaultChanged = (grp.ModifiedEntries > 0) ? true : false;
+                            grp.DefaultChanged = grp.ModifiedEntries > 0;
                         }
                     }
                 }
@@ -981,7 +981,7 @@ namespace LormeRia.Pages
             settings.ValidationType = ValidationType.Schema;
             settings.ValidationFlags |= XmlSchemaValidationFlags.ReportValidationWarnings;
 
-            settings.ValidationEventHandler += new ValidationEventHandler(
+            settings.ValidationEventHandler +=
                 (sender, args) =>
                 {
                     // Warnings throw as well, so any schema warning rejects the template. The
@@ -997,8 +997,7 @@ namespace LormeRia.Pages
                         Logger.TraceError("Xml Validation error: {0}", args.Message);
                         throw args.Exception;
                     }
-                }
-            );
+                };
 
             mTemplateReaderSettings = settings;
         }
