@@ -16,7 +16,7 @@ namespace LormeRia.Content
             InitializeComponent();
             // The window has no title bar (WindowStyle None), so a left-button drag anywhere moves
             // it.
-            MouseLeftButtonDown += (e, g) => DragMove();
+            MouseLeftButtonDown += (sender, e) => DragMove();
 
             DataContext = this;
             Title = theTitle;

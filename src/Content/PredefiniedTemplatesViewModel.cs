@@ -37,7 +37,7 @@ namespace LormeRia.Content
                 Logger.TraceWarning(msg);
                 StaticMethods.ShowMessageBox(msg, StaticMethods.MessageTypeEnum.ERROR);
             }
-            bestTemplateFilePath = getBestTemplteFilePath();
+            bestTemplateFilePath = getBestTemplateFilePath();
 
 
         }
@@ -47,7 +47,7 @@ namespace LormeRia.Content
         /// LocalTemplatesDir\Obrotro_Windows_Server_&lt;os&gt;_&lt;build&gt;.xml. A part that
         /// returns null is left out together with its underscore.
         /// </summary>
-        private String getBestTemplteFilePath()
+        private String getBestTemplateFilePath()
         {
             StringBuilder bestTemplateFilePath = new StringBuilder(AppConfig.LocalTemplatesDir+"\\Obrotro_Windows");
             if (StaticMethods.IsServerOs())
@@ -99,9 +99,9 @@ namespace LormeRia.Content
         {
             get
             {
-                List<String> templateDispayNames = LocalTemplates.Instance.GetDisplayNamesByCategoryList(SelectedCategory);
+                List<String> templateDisplayNames = LocalTemplates.Instance.GetDisplayNamesByCategoryList(SelectedCategory);
                 List<TemplateViewModel> templateViewModels = new List<TemplateViewModel>();
-                foreach (String displayName in templateDispayNames)
+                foreach (String displayName in templateDisplayNames)
                 {
                     TemplateViewModel templateViewModel = new TemplateViewModel();
                     templateViewModel.DisplayName = displayName;

@@ -133,11 +133,11 @@ namespace LormeRia.Models
         public List<string> GetUniqueCategoryList()
         {
             List<string> categories = new List<string>();
-            foreach (TemplateMetaData tempate in GetMetaDataList())
+            foreach (TemplateMetaData template in GetMetaDataList())
             {
-                if (false == categories.Contains(tempate.Category))
+                if (false == categories.Contains(template.Category))
                 {
-                    categories.Add(tempate.Category);
+                    categories.Add(template.Category);
                 }
             }
             return categories;
@@ -146,12 +146,12 @@ namespace LormeRia.Models
         public List<string> GetDisplayNamesByCategoryList(string category)
         {
             List<string> displayNames = new List<string>();
-            foreach (TemplateMetaData tempate in GetMetaDataList())
+            foreach (TemplateMetaData template in GetMetaDataList())
             {
                 // string.Equals here is ordinal and case-sensitive, unlike the name lookups below.
-                if (string.Equals(tempate.Category, category))
+                if (string.Equals(template.Category, category))
                 {
-                    displayNames.Add(tempate.DisplayName);
+                    displayNames.Add(template.DisplayName);
                 }
             }
             return displayNames;

@@ -350,7 +350,7 @@ namespace LormeRia.Pages
                         else
                         {
                             MarketplaceXMLViewerPageViewModel.Instance.SelectedTemplate = this;
-                            using (MemoryStream base64EncodedStream = new MemoryStream())
+                            using (MemoryStream downloadStream = new MemoryStream())
                             {
                                 string error;
                                 string outputPath = Path.Combine(
@@ -358,7 +358,7 @@ namespace LormeRia.Pages
                                     Path.GetFileName(this.Url));
                                 XmlFileDownloader.DownloadFile(
                                     new Uri(this.Url),
-                                    base64EncodedStream,
+                                    downloadStream,
                                     out error);
 
                                 if (!string.IsNullOrEmpty(error))
@@ -367,7 +367,7 @@ namespace LormeRia.Pages
                                     return;
                                 }
 
-                                byte[] content = base64EncodedStream.ToArray();
+                                byte[] content = downloadStream.ToArray();
                                 if (content.Length == 0)
                                 {
                                     StaticMethods.ShowMessageBox("Error: Template URL cannot be reached", StaticMethods.MessageTypeEnum.ERROR);

@@ -171,7 +171,7 @@ namespace LormeRia.Pages
             // deserialize the marketplace files
             var marketplaceUrls = AppConfig.MarketplaceUrls;
 
-            int num = 0;
+            int count = 0;
 
             foreach (string xmlPath in marketplaceUrls)
             {
@@ -184,7 +184,7 @@ namespace LormeRia.Pages
                         marketplace = (XmlMarketplaceViewModel)xmlSerializer.Deserialize(sr);
                     }
 
-                    num += marketplace.Templates.Template.Where(x => x.ActionStatus == ActionStatusEnum.UPDATEAVAILABLE).Count();
+                    count += marketplace.Templates.Template.Where(x => x.ActionStatus == ActionStatusEnum.UPDATEAVAILABLE).Count();
                 }
                 catch (Exception ex)
                 {
@@ -192,7 +192,7 @@ namespace LormeRia.Pages
                 }
             }
 
-            return num;
+            return count;
         }
 
         /// <summary>
@@ -307,10 +307,10 @@ namespace LormeRia.Pages
                                 var marketplacePath = addMarketplaceWindow.MarketplaceTextBox.Text;
                                 if (marketplacePath.StartsWith("http"))
                                 {
-                                    using (MemoryStream base64EncodedStream = new MemoryStream())
+                                    using (MemoryStream downloadStream = new MemoryStream())
                                     {
                                         string error;
-                                        XmlFileDownloader.DownloadFile(new Uri(marketplacePath), base64EncodedStream, out error);
+                                        XmlFileDownloader.DownloadFile(new Uri(marketplacePath), downloadStream, out error);
 
                                         if (!string.IsNullOrEmpty(error))
                                         {

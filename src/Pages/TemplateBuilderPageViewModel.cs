@@ -186,14 +186,14 @@ namespace LormeRia.Pages
                 // the one before it is selected. For example, removing index 4 of 5 selects index
                 // 3, and removing index 1 of 5 selects the new index 1.
                 int nextIndex;
-                int currentIndx = this.TemplateGroups.IndexOf(this.SelectedGroup);
-                if (currentIndx == this.TemplateGroups.Count - 1)
+                int currentIndex = this.TemplateGroups.IndexOf(this.SelectedGroup);
+                if (currentIndex == this.TemplateGroups.Count - 1)
                 {
-                    nextIndex = currentIndx - 1;
+                    nextIndex = currentIndex - 1;
                 }
                 else
                 {
-                    nextIndex = currentIndx;
+                    nextIndex = currentIndex;
                 }
 
                 // The removal goes through XmlTemplate.Groups, which the loader assigns as the
@@ -871,9 +871,9 @@ namespace LormeRia.Pages
                         // The edited entry replaces the old one at the same index instead of being
                         // changed in place, so the list shows the dialog's entry object at the
                         // original position.
-                        int indx = this.SelectedGroup.Entry.IndexOf(entry);
-                        this.SelectedGroup.Entry.RemoveAt(indx);
-                        this.SelectedGroup.Entry.Insert(indx, editItemWindow.Entry);
+                        int index = this.SelectedGroup.Entry.IndexOf(entry);
+                        this.SelectedGroup.Entry.RemoveAt(index);
+                        this.SelectedGroup.Entry.Insert(index, editItemWindow.Entry);
 
                         // Update CheckCount to add the new entry to the summary count (to maintain parity with the overall count)
                         this.SelectedGroup.SelectedEntries = this.SelectedGroup.Entry.Count(e => e.Execute.Equals("1"));
@@ -901,7 +901,7 @@ namespace LormeRia.Pages
 
                 if (entry != null)
                 {
-                    int indx = this.SelectedGroup.Entry.IndexOf(entry);
+                    int index = this.SelectedGroup.Entry.IndexOf(entry);
 
                     var view = new CreateConditionWindow(entry.EntryCondition) { Owner = Application.Current.MainWindow };
                     var dialogResult = view.ShowDialog();
@@ -924,8 +924,8 @@ namespace LormeRia.Pages
                     }
                     // The entry is removed and put back at the same index even when the dialog was
                     // cancelled, so that views bound to the list are forced to refresh the row.
-                    this.SelectedGroup.Entry.RemoveAt(indx);
-                    this.SelectedGroup.Entry.Insert(indx, entry);
+                    this.SelectedGroup.Entry.RemoveAt(index);
+                    this.SelectedGroup.Entry.Insert(index, entry);
 
                     // Update CheckCount to add the new entry to the summary count (to maintain parity with the overall count)
                     this.SelectedGroup.SelectedEntries = this.SelectedGroup.Entry.Count(e => e.Execute.Equals("1"));
@@ -978,9 +978,9 @@ namespace LormeRia.Pages
                     return;
                 }
 
-                foreach (EntryViewModel eve in checkedEntries)
+                foreach (EntryViewModel entry in checkedEntries)
                 {
-                    var cloned = eve.DeepCopy();
+                    var cloned = entry.DeepCopy();
                     string prefix = "";
 
                     // A name that already ends in "_<digits>" is cloned from its stem. For
@@ -1009,8 +1009,7 @@ namespace LormeRia.Pages
                     }
 
                     // Update Entry's Name with this new index
-                    var suffix = prefix + "_" + (index + 1);
-                    cloned.Name = suffix;
+                    cloned.Name = prefix + "_" + (index + 1);
                     cloned.Checked = false;
                     // Clones are inserted at the top and unchecked, so they are not cloned again
                     // by this loop or selected by a later bulk action.
@@ -1034,9 +1033,9 @@ namespace LormeRia.Pages
                     return;
                 }
 
-                foreach (EntryViewModel eve in checkedEntries)
+                foreach (EntryViewModel entry in checkedEntries)
                 {
-                    this.SelectedGroup.Entry.Remove(eve);
+                    this.SelectedGroup.Entry.Remove(entry);
                 }
 
                 this.SelectedGroup.SelectedEntries = this.SelectedGroup.Entry.Count(e => e.Execute.Equals("1"));

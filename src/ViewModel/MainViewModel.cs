@@ -12,7 +12,7 @@ namespace LormeRia.ViewModel
     public class MainViewModel : ViewModelBase
     {
         private string _xmlFile;
-        private string _mXmlFile;
+        private string _marketplaceXmlFile;
         private string _templateBuilderXmlFile;
 
         private string _currentPage;
@@ -65,10 +65,10 @@ namespace LormeRia.ViewModel
 
         public string MarketplaceXmlFile
         {
-            get { return _mXmlFile; }
+            get { return _marketplaceXmlFile; }
             set
             {
-                _mXmlFile = value;
+                _marketplaceXmlFile = value;
                 RaisePropertyChanged();
                 Messenger.Instance.Send("MarketplaceXMLFileChanged", value);
             }
