@@ -176,7 +176,7 @@ namespace LormeRia.AppConfiguration
                     _localTemplatesDir = GetAppSetting("PredefinedTemplates", @"..\Templates");
                     if (!Path.IsPathRooted(_localTemplatesDir))
                     {
-                        _localTemplatesDir = Path.Combine(StaticMethods.GetExePath(Assembly.GetExecutingAssembly()), @_localTemplatesDir);
+                        _localTemplatesDir = Path.Combine(StaticMethods.GetExePath(Assembly.GetExecutingAssembly()), _localTemplatesDir);
                     }
                     Tracing.Instance.Logger.TraceVerbose("Local Templates Directory: " + _localTemplatesDir);
                 }
@@ -212,7 +212,7 @@ namespace LormeRia.AppConfiguration
                     }
                     else if (!Path.IsPathRooted(_engineDir))
                     {
-                        _engineDir = Path.Combine(defaultDir, @_engineDir);
+                        _engineDir = Path.Combine(defaultDir, _engineDir);
                     }
                 }
 
@@ -239,7 +239,7 @@ namespace LormeRia.AppConfiguration
                     _marketplacesDir = GetAppSetting("MarketplaceDirectory", @"..\Marketplace");
                     if (!Path.IsPathRooted(_marketplacesDir))
                     {
-                        _marketplacesDir = Path.Combine(StaticMethods.GetExePath(Assembly.GetExecutingAssembly()), @_marketplacesDir);
+                        _marketplacesDir = Path.Combine(StaticMethods.GetExePath(Assembly.GetExecutingAssembly()), _marketplacesDir);
                     }
                     Tracing.Instance.Logger.TraceVerbose("Marketplace Directory: " + _marketplacesDir);
                 }
